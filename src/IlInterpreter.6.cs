@@ -631,7 +631,7 @@ public partial class IlInterpreter {
     }
 
     private sealed partial class CellTable {
-        private List<Branch> cells;
+        private List<Branch> cells = new List<Branch>();
         private int count;
         private int key;
 

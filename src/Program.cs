@@ -1,0 +1,16 @@
+using System;
+using System.Windows.Forms;
+
+/// <summary>
+/// 程序入口
+/// </summary>
+public static class Program
+{
+    [STAThread]
+    public static void Main()
+    {
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        Application.Run(new MainForm());
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Reflection;
+using System.Windows.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs a job on a shown form's message loop and answers its message boxes as a user would.
+/// </summary>
+public static class Ui
+{
+    /// <summary>
+    /// Starts job once the form is shown, answers each message box with answer, and returns the
+    /// boxes seen as "caption|text" once done holds (or after timeoutMs).
+    /// </summary>
+    public static List<string> Run(Action<Form> job, Func<bool> done, DialogResult answer = DialogResult.OK, int timeoutMs = 15000)
+    {
+        var seen = new List<string>();
+        var answered = new HashSet<Form>();
+        var form = new Form();
+        var clock = Stopwatch.StartNew();
+        var timer = new Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form open in new List<Form>(ReadOpenForms()))
+            {
+                if (open.GetType().Name != "MessageBoxForm" || !open.Visible || !answered.Add(open))
+                {
+                    continue;
+                }
+
+                var text = open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(open);
+                seen.Add(open.Text + "|" + text);
+                foreach (Control control in new List<Control>(ReadControls(open)))
+                {
+                    // Mono's message box buttons carry no DialogResult: their text names it.
+                    if (control is Button button && button.Text == answer.ToString())
+                    {
+                        button.PerformClick();
+                    }
+                }
+            }
+
+            if (done() || clock.ElapsedMilliseconds > timeoutMs)
+            {
+                timer.Stop();
+                form.Close();
+            }
+        };
+        form.Shown += (s, e) =>
+        {
+            timer.Start();
+            job(form);
+        };
+        Application.Run(form);
+        timer.Dispose();
+        return seen;
+    }
+
+    private static IEnumerable<Control> ReadControls(Form form)
+    {
+        foreach (Control control in form.Controls)
+        {
+            yield return control;
+        }
+    }
+
+    private static IEnumerable<Form> ReadOpenForms()
+    {
+        foreach (Form open in Application.OpenForms)
+        {
+            yield return open;
+        }
+    }
+
+    /// <summary>
+    /// A condition that holds once ms have passed, for jobs that should do nothing more.
+    /// </summary>
+    public static Func<bool> After(int ms)
+    {
+        var clock = Stopwatch.StartNew();
+        return () => clock.ElapsedMilliseconds > ms;
+    }
+}
