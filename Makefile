@@ -8,6 +8,9 @@ XUNIT = $(shell dotnet nuget locals global-packages --list | sed 's/^global-pack
 build:
 	dotnet build tests/Tests.csproj
 	cp $(XUNIT)/* $(TESTS)/
+	gcc -shared -fPIC -o $(APP)/libkernel32.so stubs/kernel32/kernel32.c
+	gcc -shared -fPIC -o $(APP)/libShell_PwdSM2.so stubs/Shell_PwdSM2/Shell_PwdSM2.c
+	cp $(APP)/libkernel32.so $(APP)/libShell_PwdSM2.so $(TESTS)/
 
 test: build
 	cd $(TESTS) && xvfb-run -a mono xunit.console.exe Tests.dll

@@ -12,7 +12,7 @@ using System.Windows.Forms;
 public static class Ui
 {
     /// <summary>
-    /// Starts job once the form is shown, answers each message box with answer, and returns the
+    /// Starts job once the form is shown, answers each message box with answer (or OK), and returns the
     /// boxes seen as "caption|text" once done holds (or after timeoutMs).
     /// </summary>
     public static List<string> Run(Action<Form> job, Func<bool> done, DialogResult answer = DialogResult.OK, int timeoutMs = 15000)
@@ -33,14 +33,11 @@ public static class Ui
 
                 var text = open.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(open);
                 seen.Add(open.Text + "|" + text);
-                foreach (Control control in new List<Control>(ReadControls(open)))
-                {
-                    // Mono's message box buttons carry no DialogResult: their text names it.
-                    if (control is Button button && button.Text == answer.ToString())
-                    {
-                        button.PerformClick();
-                    }
-                }
+                // Mono's message box buttons carry no DialogResult: their text names it. A box
+                // without the answer's button gets OK.
+                var buttons = new List<Control>(ReadControls(open)).FindAll(c => c is Button);
+                var chosen = buttons.Find(b => b.Text == answer.ToString()) ?? buttons.Find(b => b.Text == "OK");
+                ((Button)chosen).PerformClick();
             }
 
             if (done() || clock.ElapsedMilliseconds > timeoutMs)
