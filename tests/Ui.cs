@@ -15,11 +15,11 @@ public static class Ui
     /// Starts job once the form is shown, answers each message box with answer (or OK), and returns the
     /// boxes seen as "caption|text" once done holds (or after timeoutMs).
     /// </summary>
-    public static List<string> Run(Action<Form> job, Func<bool> done, DialogResult answer = DialogResult.OK, int timeoutMs = 15000)
+    public static List<string> Run(Action<Form> job, Func<bool> done, DialogResult answer = DialogResult.OK, int timeoutMs = 15000, Form form = null)
     {
         var seen = new List<string>();
         var answered = new HashSet<Form>();
-        var form = new Form();
+        form = form ?? new Form();
         var clock = Stopwatch.StartNew();
         var timer = new Timer { Interval = 50 };
         timer.Tick += (s, e) =>
