@@ -65,25 +65,37 @@ static int is_header(const char *from, const char *to, const char *section, int 
     return 1;
 }
 
-/* Finds key's line in section: its start and end, and where its value starts. */
+/* Finds key's line in section: its start and end, and where its value starts. Without the key,
+ * *insert_at is where it would go: after the section's last non-blank line, or NULL without the
+ * section. */
 static int find_key(const char *text, const char *section, const char *key,
-                    const char **line_start, const char **line_end, const char **value)
+                    const char **line_start, const char **line_end, const char **value,
+                    const char **insert_at)
 {
     int in_section = 0;
+    *insert_at = NULL;
     for (const char *line = text; *line;)
     {
         const char *end = strchr(line, '\n');
         if (!end)
             end = line + strlen(line);
+        const char *next = *end ? end + 1 : end;
         const char *from, *to;
         int matches;
         trim(line, end, &from, &to);
         if (is_header(from, to, section, &matches))
-            in_section = matches;
-        else if (in_section && from < to && *from != ';')
         {
+            if (in_section && !matches)
+                return 0;
+            in_section = matches;
+            if (matches)
+                *insert_at = next;
+        }
+        else if (in_section && from < to)
+        {
+            *insert_at = next;
             const char *equals = memchr(from, '=', to - from);
-            if (equals)
+            if (*from != ';' && equals)
             {
                 const char *key_from, *key_to;
                 trim(from, equals, &key_from, &key_to);
@@ -96,7 +108,7 @@ static int find_key(const char *text, const char *section, const char *key,
                 }
             }
         }
-        line = *end ? end + 1 : end;
+        line = next;
     }
     return 0;
 }
@@ -109,8 +121,8 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
     char *text = read_file(path);
     const char *from = default_value ? default_value : "";
     const char *to = from + strlen(from);
-    const char *line_start, *line_end, *value;
-    if (text && find_key(text, section, key, &line_start, &line_end, &value))
+    const char *line_start, *line_end, *value, *insert_at;
+    if (text && find_key(text, section, key, &line_start, &line_end, &value, &insert_at))
         trim(value, line_end, &from, &to);
     int count = (int)(to - from);
     if (count > size - 1)
@@ -137,8 +149,8 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
         free(text);
         return 0;
     }
-    const char *line_start, *line_end, *old_value;
-    if (find_key(text, section, key, &line_start, &line_end, &old_value))
+    const char *line_start, *line_end, *old_value, *insert_at;
+    if (find_key(text, section, key, &line_start, &line_end, &old_value, &insert_at))
     {
         /* Replaces the value, keeping the line's ending. */
         const char *ending = line_end;
@@ -150,29 +162,7 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     }
     else
     {
-        /* Adds the key after the section's last non-blank line, or a new section at the end. */
-        const char *insert_at = NULL;
-        int in_section = 0;
-        for (const char *line = text; *line;)
-        {
-            const char *end = strchr(line, '\n');
-            if (!end)
-                end = line + strlen(line);
-            const char *from, *to;
-            int matches;
-            trim(line, end, &from, &to);
-            if (is_header(from, to, section, &matches))
-            {
-                if (in_section && !matches)
-                    break;
-                in_section = in_section || matches;
-                if (matches)
-                    insert_at = *end ? end + 1 : end;
-            }
-            else if (in_section && from < to)
-                insert_at = *end ? end + 1 : end;
-            line = *end ? end + 1 : end;
-        }
+        /* Adds the key at the end of its section, or a new section at the end of the file. */
         const char *rest = insert_at ? insert_at : text + strlen(text);
         fwrite(text, 1, rest - text, file);
         if (rest > text && rest[-1] != '\n')
