@@ -22,7 +22,7 @@ public class MainForm : Form
             list.Columns.Add(column, 110);
         }
         Controls.AddRange(new Control[] { webIdBox, clientBox, list, idBox, keyBox });
-        AddButton("查询", 428, 10, () => WebKeyService.RefreshListAsync(webIdBox, clientBox, list));
+        AddButton("查询", 428, 10, RefreshList);
         AddButton("添加", 12, 346, () => WebKeyService.AddRecord("&ID=" + idBox.Text, "&Key=" + keyBox.Text, "&Client=" + clientBox.Text, webIdBox.Text, RefreshList));
         AddButton("修改", 100, 346, () => WebKeyService.UpdateRecordAsync("?OP=edit", "&ID=" + idBox.Text, "&Key=" + keyBox.Text, "&Client=" + clientBox.Text, webIdBox.Text, RefreshList));
         AddButton("删除", 188, 346, () => WebKeyService.DeleteItemAsync("&ID=" + idBox.Text, webIdBox.Text, RefreshList));

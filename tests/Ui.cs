@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -24,7 +25,7 @@ public static class Ui
         var timer = new Timer { Interval = 50 };
         timer.Tick += (s, e) =>
         {
-            foreach (Form open in new List<Form>(ReadOpenForms()))
+            foreach (Form open in Application.OpenForms.OfType<Form>().ToList())
             {
                 if (open.GetType().Name != "MessageBoxForm" || !open.Visible || !answered.Add(open))
                 {
@@ -35,9 +36,8 @@ public static class Ui
                 seen.Add(open.Text + "|" + text);
                 // Mono's message box buttons carry no DialogResult: their text names it. A box
                 // without the answer's button gets OK.
-                var buttons = new List<Control>(ReadControls(open)).FindAll(c => c is Button);
-                var chosen = buttons.Find(b => b.Text == answer.ToString()) ?? buttons.Find(b => b.Text == "OK");
-                ((Button)chosen).PerformClick();
+                var buttons = open.Controls.OfType<Button>().ToList();
+                (buttons.Find(b => b.Text == answer.ToString()) ?? buttons.Find(b => b.Text == "OK")).PerformClick();
             }
 
             if (done() || clock.ElapsedMilliseconds > timeoutMs)
@@ -54,22 +54,6 @@ public static class Ui
         Application.Run(form);
         timer.Dispose();
         return seen;
-    }
-
-    private static IEnumerable<Control> ReadControls(Form form)
-    {
-        foreach (Control control in form.Controls)
-        {
-            yield return control;
-        }
-    }
-
-    private static IEnumerable<Form> ReadOpenForms()
-    {
-        foreach (Form open in Application.OpenForms)
-        {
-            yield return open;
-        }
     }
 
     /// <summary>

@@ -33,10 +33,7 @@ public class WebKeyServiceTests
         Assert.Equal(Color.Red, idBox.ForeColor);
         Assert.Single(list.Items);
     }
-}
 
-public class WebKeyServiceServerTests
-{
     [Fact]
     public void UpdateRecordAnswersOkHavesAndFailure()
     {
@@ -76,8 +73,7 @@ public class WebKeyServiceServerTests
     [Fact]
     public void RefreshListReportsAnUnknownWebIdAndAMissingServer()
     {
-        var list = new ListView { View = View.Details };
-        list.Items.Add("old");
+        var list = FilledList();
         List<string> seen;
         using (var server = new Server())
         {
