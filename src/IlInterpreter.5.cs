@@ -249,8 +249,8 @@ public partial class IlInterpreter
 
         public override bool AsBoolean()
         {
-            // Only a missing Pointer object counts as false. The address inside it is not checked.
-            return boxedObject != null;
+            // A zero address counts as false, whether or not a Pointer object holds it.
+            return inner.AsBoolean();
         }
 
         public override nint AsIntPtr()

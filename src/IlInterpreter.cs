@@ -55,7 +55,7 @@ public partial class IlInterpreter
                     // sign-extends (-1 gives -1L).
                     return fromUnsigned ? (long)(uint)intValue : (long)intValue;
                 case TypeCode.UInt64:
-                    return fromUnsigned ? (uint)intValue : checked((uint)intValue);
+                    return fromUnsigned ? (ulong)(uint)intValue : checked((ulong)intValue);
                 case TypeCode.Double:
                     return fromUnsigned ? (double)(uint)intValue : (double)intValue;
                 // Any other target, such as Single, Boolean, Char or Decimal, throws
