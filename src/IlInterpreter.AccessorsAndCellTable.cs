@@ -208,8 +208,8 @@ public partial class IlInterpreter {
             return inner.AsInt16();
         }
 
-        public override object ConvertTo(Type type, bool flag) {
-            return inner.ConvertTo(type, flag);
+        public override object ConvertTo(Type type, bool fromUnsigned) {
+            return inner.ConvertTo(type, fromUnsigned);
         }
 
         public override IntPtr AsIntPtr() {
@@ -253,8 +253,8 @@ public partial class IlInterpreter {
             return inner.AsDouble();
         }
 
-        public override object ConvertTo(Type type, bool flag) {
-            return inner.ConvertTo(type, flag);
+        public override object ConvertTo(Type type, bool fromUnsigned) {
+            return inner.ConvertTo(type, fromUnsigned);
         }
 
         public override UIntPtr AsUIntPtr() {
@@ -386,8 +386,8 @@ public partial class IlInterpreter {
             return inner.AsInt32();
         }
 
-        public override object ConvertTo(Type type, bool flag) {
-            return inner.ConvertTo(type, flag);
+        public override object ConvertTo(Type type, bool fromUnsigned) {
+            return inner.ConvertTo(type, fromUnsigned);
         }
 
         /// <summary>

@@ -263,9 +263,9 @@ public partial class IlInterpreter
             return inner.AsUIntPtr();
         }
 
-        public override object ConvertTo(Type type, bool strict)
+        public override object ConvertTo(Type type, bool fromUnsigned)
         {
-            return inner.ConvertTo(type, strict);
+            return inner.ConvertTo(type, fromUnsigned);
         }
 
         public override Type GetValueType()
