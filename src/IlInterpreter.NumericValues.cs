@@ -133,15 +133,15 @@ public partial class IlInterpreter
 				ulong rightValue = right.AsUInt64();
 				if (leftValue == rightValue)
 				{
-					flags = 1;
+					flags = ComparisonEqual;
 				}
 				else if (leftValue <= rightValue)
 				{
-					flags = 32;
+					flags = ComparisonLess;
 				}
 				else
 				{
-					flags = 4;
+					flags = ComparisonGreater;
 				}
 			}
 			else
@@ -150,15 +150,15 @@ public partial class IlInterpreter
 				long signedRight = right.AsInt64();
 				if (signedLeft == signedRight)
 				{
-					flags = 1;
+					flags = ComparisonEqual;
 				}
 				else if (signedLeft <= signedRight)
 				{
-					flags = 32;
+					flags = ComparisonLess;
 				}
 				else
 				{
-					flags = 4;
+					flags = ComparisonGreater;
 				}
 			}
 			return new Int32Value(flags);
@@ -421,15 +421,15 @@ public partial class IlInterpreter
 			int flags;
 			if (leftValue == rightValue)
 			{
-				flags = 1;
+				flags = ComparisonEqual;
 			}
 			else if (leftValue > rightValue)
 			{
-				flags = 4;
+				flags = ComparisonGreater;
 			}
 			else
 			{
-				flags = 32;
+				flags = ComparisonLess;
 			}
 			return new Int32Value(flags);
 		}

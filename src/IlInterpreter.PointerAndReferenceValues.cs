@@ -7,13 +7,6 @@ public partial class IlInterpreter
 {
     private sealed partial class ArithmeticFactory : ItemHandle
     {
-        /// <summary>
-        /// Compare returns exactly one of these flags, never a combination.
-        /// </summary>
-        private const int ComparisonEqual = 1;
-        private const int ComparisonGreater = 4;
-        private const int ComparisonLess = 32;
-
         public static StackItem Compare(StackItem left, StackItem right, bool unsigned)
         {
             // Takes the pointer operand's type code from whichever side is an ArithmeticFactory.

@@ -98,11 +98,11 @@ public partial class IlInterpreter
 			// NaN on either side fails both tests, so a NaN comparison reports 32 (less) rather
 			// than equal or greater.
 			if (leftVal == rightVal)
-				result = 1;
+				result = ComparisonEqual;
 			else if (leftVal > rightVal)
-				result = 4;
+				result = ComparisonGreater;
 			else
-				result = 32;
+				result = ComparisonLess;
 
 			return new Int32Value (result);
 		}
@@ -747,11 +747,11 @@ public partial class IlInterpreter
 			// Object equality here compares references, so two separately boxed values that hold
 			// the same number still count as unequal.
 			if (leftValue == rightValue)
-				result = 1;
+				result = ComparisonEqual;
 			else if (rightValue != null)
-				result = 32;
+				result = ComparisonLess;
 			else
-				result = 4;
+				result = ComparisonGreater;
 
 			return new Int32Value (result);
 		}

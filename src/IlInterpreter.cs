@@ -5,6 +5,13 @@ using System.Reflection;
 public partial class IlInterpreter
 {
     /// <summary>
+    /// Each Compare returns exactly one of these flags, never a combination.
+    /// </summary>
+    private const int ComparisonEqual = 1;
+    private const int ComparisonGreater = 4;
+    private const int ComparisonLess = 32;
+
+    /// <summary>
     /// Runs the method body kept at position with args. The bodies sit in an encoded resource
     /// that this build does not hold, and the project decodes none of them.
     /// </summary>
