@@ -122,7 +122,7 @@ public partial class IlInterpreter
         /// </summary>
         public override bool AsBoolean()
         {
-            return (uint)intValue > 0U;
+            return intValue != 0;
         }
 
         public override void SetRawValue(object value)
@@ -207,35 +207,30 @@ public partial class IlInterpreter
         {
             if (unsigned)
             {
-                uint shifted = value.AsUInt32();
                 // Only the low five bits of the amount count, so 33 shifts by 1. The unsigned
                 // shift fills with zeros: -8 >> 1 gives 0x7FFFFFFC, while the signed shift gives
                 // -4.
-                return new Int32Value((int)(shifted >> (amount.AsInt32() & 31)));
+                return new Int32Value((int)(value.AsUInt32() >> (amount.AsInt32() & 31)));
             }
             else
             {
-                int shifted = value.AsInt32();
-                return new Int32Value(shifted >> (amount.AsInt32() & 31));
+                return new Int32Value(value.AsInt32() >> (amount.AsInt32() & 31));
             }
         }
 
         public static StackItem ShiftLeft(StackItem value, StackItem amount)
         {
-            int shifted = value.AsInt32();
-            return new Int32Value(shifted << (amount.AsInt32() & 31));
+            return new Int32Value(value.AsInt32() << (amount.AsInt32() & 31));
         }
 
         public static StackItem BitwiseAnd(StackItem left, StackItem right)
         {
-            int leftValue = left.AsInt32();
-            return new Int32Value(leftValue & right.AsInt32());
+            return new Int32Value(left.AsInt32() & right.AsInt32());
         }
 
         public static StackItem BitwiseOr(StackItem left, StackItem right)
         {
-            int leftValue = left.AsInt32();
-            return new Int32Value(leftValue | right.AsInt32());
+            return new Int32Value(left.AsInt32() | right.AsInt32());
         }
 
         public static StackItem Multiply(StackItem left, StackItem right, bool checkOverflow, bool unsigned)
@@ -270,11 +265,11 @@ public partial class IlInterpreter
                 uint rightValue = right.AsUInt32();
                 if (leftValue == rightValue)
                 {
-                    result = 1;
+                    result = ComparisonEqual;
                 }
                 else
                 {
-                    result = leftValue <= rightValue ? 32 : 4;
+                    result = leftValue <= rightValue ? ComparisonLess : ComparisonGreater;
                 }
             }
             else
@@ -283,11 +278,11 @@ public partial class IlInterpreter
                 int rightValue = right.AsInt32();
                 if (leftValue == rightValue)
                 {
-                    result = 1;
+                    result = ComparisonEqual;
                 }
                 else
                 {
-                    result = leftValue <= rightValue ? 32 : 4;
+                    result = leftValue <= rightValue ? ComparisonLess : ComparisonGreater;
                 }
             }
             return new Int32Value(result);
