@@ -28,7 +28,7 @@ public class Settings2
     {
         // Every call replaces IniStore with a new instance for Setting.ini beside the executable.
         IniStore = new IniFile(Application.StartupPath + "\\Setting.ini");
-        // These literals match SectionName and WebIdKey. A missing entry yields "".
-        return IniStore.ReadString("config", "WebID", "");
+        // A missing entry yields "".
+        return IniStore.ReadString(SectionName, WebIdKey, "");
     }
 }
