@@ -23,15 +23,15 @@ public class ApiClient
     /// </summary>
     /// <param name="path">调用的参数，如?OP=list 代表查询，类似web协议，注意不要带输入、用&连接</param>
     /// <param name="query">调用可附带的参数，如&Client={Client} ，注意不要带输入、用&连接</param>
-    /// <param name="id">调用的WEB ID，整个工具都用一个固定的ID，可派生修改，</param>
+    /// <param name="webId">调用的WEB ID，整个工具都用一个固定的ID，可派生修改，</param>
     /// <returns></returns>
-    public static async Task<string> SendRequestAsync(string path, string query, string id)
+    public static async Task<string> SendRequestAsync(string path, string query, string webId)
     {
         try
         {
             // Parts are concatenated without encoding, e.g. "?OP=list" + "&Client=7" +
             // "&WID=Wid:1".
-            string url = BaseUrl + path + query + "&WID=" + id;
+            string url = BaseUrl + path + query + "&WID=" + webId;
             HttpResponseMessage response = await Http.GetAsync(url);
             // A non-success status throws and is caught below, giving null.
             response.EnsureSuccessStatusCode();

@@ -25,17 +25,17 @@ public class WebKeyService
     /// 删除记录数据
     /// </summary>
     /// <param name="id"></param>
-    /// <param name="key"></param>
+    /// <param name="webId"></param>
     /// <param name="onDeleted"></param>
     /// <returns></returns>
-    public static async void DeleteItemAsync(string id, string key, System.Action onDeleted)
+    public static async void DeleteItemAsync(string id, string webId, Action onDeleted)
     {
         // Button2 makes "No" the default, so pressing Enter does not delete.
         if (MessageBox.Show("确定要删除吗？", "警告", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
         {
             return;
         }
-        string result = await ApiClient.SendRequestAsync("?OP=del", id, key);
+        string result = await ApiClient.SendRequestAsync("?OP=del", id, webId);
         // Null means the request failed and SendRequestAsync already showed the error.
         if (result == null)
         {
@@ -56,29 +56,29 @@ public class WebKeyService
     /// <summary>
     /// 添加记录信息
     /// </summary>
-    /// <param name="keyPart1"></param>
-    /// <param name="keyPart2"></param>
-    /// <param name="keyPart3"></param>
-    /// <param name="id"></param>
+    /// <param name="idPart"></param>
+    /// <param name="keyPart"></param>
+    /// <param name="clientPart"></param>
+    /// <param name="webId"></param>
     /// <param name="onAdded"></param>
-    public static void AddRecord(string keyPart1, string keyPart2, string keyPart3, string id, System.Action onAdded)
+    public static void AddRecord(string idPart, string keyPart, string clientPart, string webId, Action onAdded)
     {
-        new IlInterpreter().InvokeMethod(new object[] { keyPart1, keyPart2, keyPart3, id, onAdded }, 23013);
+        new IlInterpreter().InvokeMethod(new object[] { idPart, keyPart, clientPart, webId, onAdded }, 23013);
     }
     /// <summary>
     /// 修改记录信息
     /// </summary>
     /// <param name="operation"></param>
-    /// <param name="keyPart1"></param>
-    /// <param name="keyPart2"></param>
-    /// <param name="keyPart3"></param>
-    /// <param name="id"></param>
+    /// <param name="idPart"></param>
+    /// <param name="keyPart"></param>
+    /// <param name="clientPart"></param>
+    /// <param name="webId"></param>
     /// <param name="onUpdated"></param>
     /// <returns></returns>
-    public static async void UpdateRecordAsync(string operation, string keyPart1, string keyPart2, string keyPart3, string id, System.Action onUpdated)
+    public static async void UpdateRecordAsync(string operation, string idPart, string keyPart, string clientPart, string webId, Action onUpdated)
     {
         // The three parts are joined with no separator, e.g. "AB", "12", "x" become "AB12x".
-        string result = await ApiClient.SendRequestAsync(operation, keyPart1 + keyPart2 + keyPart3, id);
+        string result = await ApiClient.SendRequestAsync(operation, idPart + keyPart + clientPart, webId);
         if (result == null)
         {
             return;
@@ -145,23 +145,23 @@ public class WebKeyService
 
         // Records arrive as one flat ';' list, each Columns.Count - 1 fields long, because the
         // first column holds the row number.
-        string[] array = response.Split(';');
-        if (array.Length < resultList.Columns.Count - 1)
+        string[] fields = response.Split(';');
+        if (fields.Length < resultList.Columns.Count - 1)
         {
             MessageBox.Show("不是有效的网页数据", "错误", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             return;
         }
 
-        int num = 0;
+        int rowNumber = 0;
         resultList.Items.Clear();
         // With 4 columns and "a;b;true;c;d;false;", the split gives 7 elements. The bound 6 skips
         // the empty last one, and index steps 0 then 3, giving two rows.
-        for (int index = 0; index < array.Length - 1; index += resultList.Columns.Count - 1)
+        for (int index = 0; index < fields.Length - 1; index += resultList.Columns.Count - 1)
         {
-            num++;
-            ListViewItem value = new ListViewItem
+            rowNumber++;
+            ListViewItem item = new ListViewItem
             {
-                Text = num.ToString()
+                Text = rowNumber.ToString()
             };
             for (int j = 0; j < resultList.Columns.Count - 1; j++)
             {
@@ -169,23 +169,23 @@ public class WebKeyService
                 // "false" reads as disabled; any other value reads as active.
                 if (showDisabled && j == resultList.Columns.Count - 3)
                 {
-                    if (array[index + j].Equals("false", StringComparison.OrdinalIgnoreCase))
+                    if (fields[index + j].Equals("false", StringComparison.OrdinalIgnoreCase))
                     {
-                        value.SubItems.Add("已停用");
+                        item.SubItems.Add("已停用");
                     }
                     else
                     {
-                        value.SubItems.Add("使用中");
-                        value.BackColor = System.Drawing.Color.LightGreen;
+                        item.SubItems.Add("使用中");
+                        item.BackColor = System.Drawing.Color.LightGreen;
                     }
                 }
                 else
                 {
-                    value.SubItems.Add(array[index + j]);
+                    item.SubItems.Add(fields[index + j]);
                 }
             }
 
-            resultList.Items.Add(value);
+            resultList.Items.Add(item);
         }
     }
 }
