@@ -96,7 +96,7 @@ public class IniFile
     /// <returns></returns>
     public string ReadString(string section, string key, string defaultValue)
     {
-        System.Text.StringBuilder result = new StringBuilder(500);
+        StringBuilder result = new StringBuilder(500);
         // Values longer than 499 characters come back truncated, since the 500-character buffer
         // includes the terminator.
         GetPrivateProfileString(section, key, defaultValue, result, 500, FilePath);
@@ -112,7 +112,7 @@ public class IniFile
     /// <returns></returns>
     public bool ReadBool(string section, string key, string defaultValue)
     {
-        System.Text.StringBuilder result = new StringBuilder(500);
+        StringBuilder result = new StringBuilder(500);
         GetPrivateProfileString(section, key, defaultValue, result, 500, FilePath);
         // Only an exact "1" is true; "true" or "yes" read as false.
         if (result.ToString() == "1")
