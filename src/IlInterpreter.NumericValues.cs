@@ -70,9 +70,7 @@ public partial class IlInterpreter
 		/// </summary>
 		public static StackItem ShiftLeft(StackItem value, StackItem amount)
 		{
-			long shifted = value.AsInt64();
-			int count = amount.AsInt32();
-			return new Int64Value(shifted << (count & 63));
+			return new Int64Value(value.AsInt64() << (amount.AsInt32() & 63));
 		}
 
 		/// <summary>
@@ -225,13 +223,9 @@ public partial class IlInterpreter
 		{
 			if (isUnsigned)
 			{
-				ulong unsignedValue = value.AsUInt64();
-				int unsignedCount = amount.AsInt32();
-				return new Int64Value((long)(unsignedValue >> (unsignedCount & 63)));
+				return new Int64Value((long)(value.AsUInt64() >> (amount.AsInt32() & 63)));
 			}
-			long signedValue = value.AsInt64();
-			int count = amount.AsInt32();
-			return new Int64Value(signedValue >> (count & 63));
+			return new Int64Value(value.AsInt64() >> (amount.AsInt32() & 63));
 		}
 
 		public override Type GetValueType()

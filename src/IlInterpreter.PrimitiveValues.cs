@@ -10,10 +10,8 @@ public partial class IlInterpreter
 		/// </summary>
 		public static StackItem Multiply (StackItem left, StackItem right, bool checkOverflow, bool normalize)
 		{
-			StackItem leftItem = normalize ? left.Normalize () : left;
-			double leftVal = leftItem.AsDouble ();
-			StackItem rightItem = normalize ? right.Normalize () : right;
-			double rightVal = rightItem.AsDouble ();
+			double leftVal = (normalize ? left.Normalize () : left).AsDouble ();
+			double rightVal = (normalize ? right.Normalize () : right).AsDouble ();
 			return new DoubleValue (leftVal * rightVal);
 		}
 
@@ -89,10 +87,8 @@ public partial class IlInterpreter
 
 		public static StackItem Compare (StackItem left, StackItem right, bool normalize)
 		{
-			StackItem leftItem = normalize ? left.Normalize () : left;
-			double leftVal = leftItem.AsDouble ();
-			StackItem rightItem = normalize ? right.Normalize () : right;
-			double rightVal = rightItem.AsDouble ();
+			double leftVal = (normalize ? left.Normalize () : left).AsDouble ();
+			double rightVal = (normalize ? right.Normalize () : right).AsDouble ();
 
 			int result;
 			// NaN on either side fails both tests, so a NaN comparison reports 32 (less) rather
@@ -109,10 +105,8 @@ public partial class IlInterpreter
 
 		public static StackItem Subtract (StackItem left, StackItem right, bool checkOverflow, bool normalize)
 		{
-			StackItem leftItem = normalize ? left.Normalize () : left;
-			double leftVal = leftItem.AsDouble ();
-			StackItem rightItem = normalize ? right.Normalize () : right;
-			double rightVal = rightItem.AsDouble ();
+			double leftVal = (normalize ? left.Normalize () : left).AsDouble ();
+			double rightVal = (normalize ? right.Normalize () : right).AsDouble ();
 			return new DoubleValue (leftVal - rightVal);
 		}
 
@@ -166,10 +160,8 @@ public partial class IlInterpreter
 		/// </summary>
 		public static StackItem Divide (StackItem left, StackItem right, bool normalize)
 		{
-			StackItem leftItem = normalize ? left.Normalize () : left;
-			double leftVal = leftItem.AsDouble ();
-			StackItem rightItem = normalize ? right.Normalize () : right;
-			double rightVal = rightItem.AsDouble ();
+			double leftVal = (normalize ? left.Normalize () : left).AsDouble ();
+			double rightVal = (normalize ? right.Normalize () : right).AsDouble ();
 			return new DoubleValue (leftVal / rightVal);
 		}
 
